@@ -1,6 +1,5 @@
 using Camera.MAUI.ZXingHelper;
 using Microsoft.Maui.Controls;
-using SelfServiceApp.Services;
 using Microsoft.Maui.Devices.Sensors;
 using SelfServiceApp.ViewModel;
 

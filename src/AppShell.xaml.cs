@@ -220,7 +220,7 @@ public partial class AppShell : Shell
         Task tsk;
         try
         {
-            tsk = IP_Com.ConnectAsync("www.app-server.example",54000);
+            tsk = IP_Com.ConnectAsync(Globales.TCP_DNS, Globales.TCP_PORT);
             for (int x = 0; x<50;x++)
             {
                 tsk.Wait(100);

@@ -10,9 +10,10 @@ namespace SelfServiceApp
     static class Globales
     {
 
-        public const int TCP_PORT = 54000;
-        public const string TCP_DNS = "www.fuelapp.example";
+        public static int TCP_PORT = int.TryParse(Environment.GetEnvironmentVariable("SELFSERVICE_PORT"), out int Port) ? Port : 54000;
+        public static string TCP_DNS = Environment.GetEnvironmentVariable("SELFSERVICE_SERVER") ?? "www.fuelapp.example";
         public const string Hand_Shake_Key = "HANDSHAKE_KEY_PLACEHOLDER";
+        public const string ID_RND_Mensaje = "SELFSERVICEAPP";
 
         public const string STORE_Itunes = "http://itunes.apple.com/lookup?bundleId=com.example.fuelapp";
         public const string STORE_Play = "https://play.google.com/store/apps/details?id=com.example.fuelapp";
@@ -68,7 +69,7 @@ namespace SelfServiceApp
 
             return (B1 | B2 | B3 | B4);
         }
-        static int Cargar_Int(ref int Out, byte[] Trama, ref int Trama_Pos)
+        public static int Cargar_Int(ref int Out, byte[] Trama, ref int Trama_Pos)
         {
             int B1, B2, B3, B4, Tipo;
 
@@ -130,7 +131,7 @@ namespace SelfServiceApp
             }
             return (Leidos + 1);
         }
-        static int Cargar_Str(ref string Texto, byte[] Trama, ref int Trama_Pos, int Max_Trama, int size_of)
+        public static int Cargar_Str(ref string Texto, byte[] Trama, ref int Trama_Pos, int Max_Trama, int size_of)
         {
             Texto = "";
             int i = -1;
@@ -301,7 +302,7 @@ namespace SelfServiceApp
 
 
         }
-        static int CInt_char_2(byte[] Mensaje, int offset)
+        public static int CInt_char_2(byte[] Mensaje, int offset)
         {
             int B1 = 0;
 

@@ -1,4 +1,3 @@
-using SelfServiceApp.LogIn_CLS_V;
 using Plugin.Fingerprint.Abstractions;
 using Plugin.Fingerprint;
 

@@ -164,7 +164,7 @@ public partial class Notificaciones : ContentPage
         var mi = ((SwipeItem)sender);
         int xInt;
 
-        xInt = Globales.Mensaje_NO_ES_MAS_NUEVO(Int32.Parse(mi.CommandParameter!.ToString()!));
+        Globales.Mensaje_NO_ES_MAS_NUEVO(Int32.Parse(mi.CommandParameter!.ToString()!));
         Mi_Notificaciones_CLS.Lista_Leer = 0;
        
     }

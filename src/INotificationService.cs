@@ -1,0 +1,6 @@
+namespace SelfServiceApp;
+
+public interface INotificationService
+{
+    void ClearAllNotifications();
+}

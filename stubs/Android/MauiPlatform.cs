@@ -1,0 +1,296 @@
+// Stand-in for MAUI's Android platform part (MauiApplication, MauiAppCompatActivity and what the
+// platform gives a running MAUI app): a dispatcher, the device services, handlers with a MauiContext,
+// and alerts that wait on the phone's screen until the user chooses a button. Nothing is drawn:
+// PhoneHost.Screen holds the window that the phone stand-in shows as text.
+using System.Reflection;
+using Android.Runtime;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Internals;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Devices.Sensors;
+using Microsoft.Maui.Dispatching;
+using Microsoft.Maui.Handlers;
+using Microsoft.Maui.Hosting;
+using Microsoft.Maui.Storage;
+using PhoneHost;
+
+namespace Microsoft.Maui
+{
+    public abstract class MauiApplication : Android.App.Application
+    {
+        public static MauiApplication Current { get; private set; }
+        public IServiceProvider Services { get; private set; }
+        public IApplication Application { get; private set; }
+
+        protected MauiApplication(IntPtr handle, JniHandleOwnership ownership)
+        {
+            Current = this;
+            Android.App.Application.Context = this;
+        }
+
+        protected abstract MauiApp CreateMauiApp();
+
+        public override void OnCreate()
+        {
+            Platform_Servicios.Instalar();
+            Services = CreateMauiApp().Services;
+            Application = Services.GetRequiredService<IApplication>();
+            Screen.Context = new MauiContext(new Servicios_Telefono(Services));
+            ((Element)Application).Handler = new Element_Handler(Screen.Context);
+        }
+    }
+
+    public class MauiAppCompatActivity : Android.App.Activity
+    {
+        protected override void OnCreate(Android.OS.Bundle savedInstanceState)
+        {
+            var app = MauiApplication.Current.Application;
+            var window = (Window)app.CreateWindow(new ActivationState(Screen.Context));
+            window.Handler = new Element_Handler(Screen.Context);
+            Screen.Window = window;
+            Screen.Give_Handler(window.Page);
+        }
+    }
+
+    // Services that the MAUI package leaves unimplemented on plain net10.0, installed as Android does.
+    static class Platform_Servicios
+    {
+        static void Poner(Type tipo, string metodo, object valor) =>
+            tipo.GetMethod(metodo, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)!.Invoke(null, new[] { valor });
+
+        public static void Instalar()
+        {
+            Directory.CreateDirectory(Telefono.DataDir);
+            DispatcherProvider.SetCurrent(new Dispatcher_Telefono());
+            Poner(typeof(Preferences), "SetDefault", new Preferencias_Archivo());
+            Poner(typeof(DeviceInfo), "SetCurrent", new Info_Telefono());
+            Poner(typeof(DeviceDisplay), "SetCurrent", new Pantalla_Telefono());
+            Poner(typeof(Clipboard), "SetDefault", new Portapapeles());
+            Poner(typeof(Launcher), "SetDefault", new Abridor());
+            Poner(typeof(Browser), "SetDefault", new Abridor());
+            Poner(typeof(Geolocation), "SetDefault", new Ubicacion());
+        }
+    }
+
+    class Dispatcher_Telefono : IDispatcher, IDispatcherProvider
+    {
+        public bool IsDispatchRequired => false;
+        public IDispatcher GetForCurrentThread() => this;
+        public bool Dispatch(Action action) { action(); return true; }
+        public bool DispatchDelayed(TimeSpan delay, Action action)
+        {
+            Task.Delay(delay).ContinueWith(_ => action());
+            return true;
+        }
+        public IDispatcherTimer CreateTimer() => new Temporizador();
+
+        class Temporizador : IDispatcherTimer
+        {
+            Timer timer;
+            public TimeSpan Interval { get; set; }
+            public bool IsRepeating { get; set; } = true;
+            public bool IsRunning => timer != null;
+            public event EventHandler Tick;
+            public void Start() => timer = new Timer(_ => { Tick?.Invoke(this, EventArgs.Empty); if (!IsRepeating) Stop(); }, null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+            public void Stop() { timer?.Dispose(); timer = null; }
+        }
+    }
+
+    // Preferences kept in a file in the phone's data folder, so a second start remembers the device.
+    class Preferencias_Archivo : IPreferences
+    {
+        readonly object cerrojo = new();
+        string Archivo => Path.Combine(Telefono.DataDir, "preferences.json");
+
+        Dictionary<string, string> Leer() => File.Exists(Archivo)
+            ? System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Archivo))
+            : new Dictionary<string, string>();
+
+        void Cambiar(Action<Dictionary<string, string>> cambio)
+        {
+            lock (cerrojo)
+            {
+                var d = Leer();
+                cambio(d);
+                File.WriteAllText(Archivo, System.Text.Json.JsonSerializer.Serialize(d));
+            }
+        }
+
+        public bool ContainsKey(string key, string sharedName = null) { lock (cerrojo) return Leer().ContainsKey(key); }
+        public void Remove(string key, string sharedName = null) => Cambiar(d => d.Remove(key));
+        public void Clear(string sharedName = null) => Cambiar(d => d.Clear());
+        public void Set<T>(string key, T value, string sharedName = null) =>
+            Cambiar(d => d[key] = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture));
+        public T Get<T>(string key, T defaultValue, string sharedName = null)
+        {
+            lock (cerrojo)
+                return Leer().TryGetValue(key, out var v)
+                    ? (T)Convert.ChangeType(v, typeof(T), System.Globalization.CultureInfo.InvariantCulture)
+                    : defaultValue;
+        }
+    }
+
+    class Info_Telefono : IDeviceInfo
+    {
+        public string Model => "Phone";
+        public string Manufacturer => "Stand-in";
+        public string Name => "Phone " + Environment.MachineName;
+        public string VersionString => "14";
+        public Version Version => new(14, 0);
+        public DevicePlatform Platform => DevicePlatform.Android;
+        public DeviceIdiom Idiom => DeviceIdiom.Phone;
+        public DeviceType DeviceType => DeviceType.Physical;
+    }
+
+    class Pantalla_Telefono : IDeviceDisplay
+    {
+        public bool KeepScreenOn { get; set; }
+        public DisplayInfo MainDisplayInfo => new(1080, 2400, 2.75, DisplayOrientation.Portrait, DisplayRotation.Rotation0, 60);
+        public event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged { add { } remove { } }
+    }
+
+    class Portapapeles : IClipboard
+    {
+        public bool HasText => !string.IsNullOrEmpty(Telefono.ClipboardText);
+        public event EventHandler<EventArgs> ClipboardContentChanged;
+        public Task<string> GetTextAsync() => Task.FromResult(Telefono.ClipboardText);
+        public Task SetTextAsync(string text)
+        {
+            Telefono.ClipboardText = text;
+            Telefono.Log("copied: " + text);
+            ClipboardContentChanged?.Invoke(this, EventArgs.Empty);
+            return Task.CompletedTask;
+        }
+    }
+
+    class Abridor : ILauncher, IBrowser
+    {
+        static Task<bool> Abrir(string que)
+        {
+            Telefono.Opened.Add(que);
+            Telefono.Log("opens: " + que);
+            return Task.FromResult(true);
+        }
+        public Task<bool> CanOpenAsync(Uri uri) => Task.FromResult(true);
+        public Task<bool> OpenAsync(Uri uri) => Abrir(uri.OriginalString);
+        public Task<bool> OpenAsync(OpenFileRequest request) => Abrir(request.File.FullPath);
+        public Task<bool> TryOpenAsync(Uri uri) => Abrir(uri.OriginalString);
+        public Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options) => Abrir(uri.OriginalString);
+    }
+
+    // No fix has been taken yet on this phone, so there is no last known location.
+    class Ubicacion : IGeolocation
+    {
+        public bool IsListeningForeground => false;
+        public bool IsEnabled => false;
+        public event EventHandler<GeolocationLocationChangedEventArgs> LocationChanged { add { } remove { } }
+        public event EventHandler<GeolocationListeningFailedEventArgs> ListeningFailed { add { } remove { } }
+        public Task<Location> GetLastKnownLocationAsync() => Task.FromResult<Location>(null);
+        public Task<Location> GetLocationAsync(GeolocationRequest request, CancellationToken cancelToken) => Task.FromResult<Location>(null);
+        public Task<bool> StartListeningForegroundAsync(GeolocationListeningRequest request) => Task.FromResult(false);
+        public void StopListeningForeground() { }
+    }
+
+    // The MauiContext's services: the app's own, plus the alerts, which wait on the phone's screen.
+    class Servicios_Telefono : IServiceProvider, IKeyedServiceProvider
+    {
+        readonly IServiceProvider app;
+        public Servicios_Telefono(IServiceProvider app) { this.app = app; }
+
+        readonly Func<Page, AlertArguments, Task<bool>> alerta = async (page, a) =>
+            await Screen.Ask(a.Title, a.Message, new[] { a.Accept, a.Cancel }) == a.Accept;
+
+        readonly Func<Page, ActionSheetArguments, Task<string>> hoja = (page, a) =>
+            Screen.Ask(a.Title, null, a.Buttons.Prepend(a.Destruction).Append(a.Cancel).ToArray());
+
+        public object GetService(Type serviceType) => app.GetService(serviceType);
+
+        public object GetKeyedService(Type serviceType, object serviceKey) => serviceKey switch
+        {
+            "Microsoft.Maui.Controls.DisplayAlert" => alerta,
+            "Microsoft.Maui.Controls.DisplayActionSheet" => hoja,
+            _ => (app as IKeyedServiceProvider)?.GetKeyedService(serviceType, serviceKey)
+        };
+
+        public object GetRequiredKeyedService(Type serviceType, object serviceKey) =>
+            GetKeyedService(serviceType, serviceKey) ?? throw new InvalidOperationException("no service " + serviceKey);
+    }
+
+    public class Element_Handler : ElementHandler<IElement, object>
+    {
+        static readonly CommandMapper<IElement, Element_Handler> Comandos = new()
+        {
+            ["Terminate"] = (h, v, a) => Screen.Quit(),
+            ["Quit"] = (h, v, a) => Screen.Quit(),
+        };
+
+        public Element_Handler(IMauiContext context) : base(new PropertyMapper<IElement, Element_Handler>(), Comandos)
+        {
+            SetMauiContext(context);
+        }
+
+        protected override object CreatePlatformElement() => new object();
+    }
+
+    public class View_Handler : ViewHandler<IView, object>
+    {
+        public View_Handler(IMauiContext context) : base(new PropertyMapper<IView, View_Handler>())
+        {
+            SetMauiContext(context);
+        }
+
+        protected override object CreatePlatformView() => new object();
+    }
+}
+
+namespace PhoneHost
+{
+    using Microsoft.Maui;
+
+    public record Alert(string Title, string Message, string[] Buttons, TaskCompletionSource<string> Answer);
+
+    // The phone's screen: the app's window, the alerts waiting for an answer, and the quit signal.
+    public static class Screen
+    {
+        public static IMauiContext Context { get; internal set; }
+        public static Window Window { get; internal set; }
+        public static List<Alert> Alerts { get; } = new();
+        public static bool Closed { get; private set; }
+        public static event Action Quitting;
+
+        public static Task<string> Ask(string title, string message, string[] buttons)
+        {
+            var a = new Alert(title, message, buttons.Where(b => !string.IsNullOrEmpty(b)).ToArray(), new TaskCompletionSource<string>());
+            lock (Alerts) Alerts.Add(a);
+            Telefono.Log("alert: " + title + (message == null ? "" : " - " + message) + " [" + string.Join("] [", a.Buttons) + "]");
+            return a.Answer.Task;
+        }
+
+        public static void Give_Handler(IView view)
+        {
+            if (view is VisualElement v && v.Handler == null)
+                v.Handler = new View_Handler(Context);
+        }
+
+        internal static void Quit()
+        {
+            Closed = true;
+            Telefono.Log("app closed");
+            Quitting?.Invoke();
+        }
+    }
+}
+
+namespace Microsoft.Maui.ApplicationModel
+{
+    public static class Platform_Android
+    {
+        extension(Platform)
+        {
+            public static Android.Content.Context AppContext => Android.App.Application.Context;
+        }
+    }
+}
