@@ -56,7 +56,7 @@ public partial class Comentarios : ContentPage
         Globales.Fn_Enviar = 1;
         Globales.Fn_Respuesta = 0;
         Globales.Fn_Respondio = 0;
-        Navigation.PopModalAsync();
         await DisplayActionSheet("Obrigado pela mensagem", "", "OK");
+        await Navigation.PopModalAsync();
     }
 }

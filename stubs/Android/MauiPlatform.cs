@@ -72,7 +72,19 @@ namespace Microsoft.Maui
             Poner(typeof(Launcher), "SetDefault", new Abridor());
             Poner(typeof(Browser), "SetDefault", new Abridor());
             Poner(typeof(Geolocation), "SetDefault", new Ubicacion());
+            DependencyService.Register<IFontNamedSizeService, Tamanos_Fuente>();
         }
+    }
+
+    // Android's sizes for the named font sizes ("Large" and the like).
+    class Tamanos_Fuente : IFontNamedSizeService
+    {
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            NamedSize.Micro => 10, NamedSize.Small => 14, NamedSize.Medium => 17, NamedSize.Large => 22,
+            NamedSize.Body => 16, NamedSize.Header => 96, NamedSize.Title => 24, NamedSize.Subtitle => 16,
+            NamedSize.Caption => 12, _ => 14
+        };
     }
 
     class Dispatcher_Telefono : IDispatcher, IDispatcherProvider

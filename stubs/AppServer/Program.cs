@@ -1,8 +1,6 @@
 // Stand-in for the app's server (shared/PROTOCOL.md): listens on 127.0.0.1, keeps its state in a
 // data folder, prints the SMS it would send, and takes "pix-paid PHONE" on its input as the bank.
 // dotnet run --project stubs/AppServer -- [--port 54000] [--data DIR] [--ping SECONDS]
-using System.Net;
-using System.Net.Sockets;
 using AppServer;
 
 int port = 54000, ping = 30;
@@ -15,25 +13,9 @@ for (int i = 0; i + 1 < args.Length; i += 2)
 }
 
 var servidor = new Servidor(Estado.Cargar(data), Estado.Leer_Seed(), Console.Out);
-var oyente = new TcpListener(IPAddress.Loopback, port);
-oyente.Start();
-Console.WriteLine($"AppServer listening on 127.0.0.1:{((IPEndPoint)oyente.LocalEndpoint).Port}, data in {Path.GetFullPath(data)}");
-_ = Task.Run(async () =>
-{
-    while (true)
-    {
-        await Task.Delay(TimeSpan.FromSeconds(ping));
-        servidor.Pings();
-    }
-});
-_ = Task.Run(() =>
-{
-    string linea;
-    while ((linea = Console.ReadLine()) != null)
-        Console.WriteLine(servidor.Comando(linea));
-});
-while (true)
-{
-    var cliente = await oyente.AcceptTcpClientAsync();
-    _ = Task.Run(() => servidor.Atender(cliente));
-}
+int puerto = servidor.Escuchar(port, ping);
+Console.WriteLine($"AppServer listening on 127.0.0.1:{puerto}, data in {Path.GetFullPath(data)}");
+string linea;
+while ((linea = Console.ReadLine()) != null)
+    Console.WriteLine(servidor.Comando(linea));
+await Task.Delay(Timeout.Infinite);

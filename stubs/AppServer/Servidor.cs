@@ -61,6 +61,30 @@ class Servidor
         try { lock (s) s.Cliente.GetStream().Write(t); } catch (Exception) { }
     }
 
+    // Listens on 127.0.0.1 (port 0: a free one) and pings the connected apps every ping seconds.
+    public int Escuchar(int port, int ping)
+    {
+        var oyente = new TcpListener(System.Net.IPAddress.Loopback, port);
+        oyente.Start();
+        Task.Run(async () =>
+        {
+            while (true)
+            {
+                await Task.Delay(TimeSpan.FromSeconds(ping));
+                Pings();
+            }
+        });
+        Task.Run(async () =>
+        {
+            while (true)
+            {
+                var cliente = await oyente.AcceptTcpClientAsync();
+                _ = Task.Run(() => Atender(cliente));
+            }
+        });
+        return ((System.Net.IPEndPoint)oyente.LocalEndpoint).Port;
+    }
+
     public void Atender(TcpClient cliente)
     {
         var s = new Sesion { Cliente = cliente };

@@ -20,6 +20,7 @@ public class Phone
     {
         Telefono.DataDir = Path.GetFullPath(dataDir);
         Telefono.Out = salida;
+        SynchronizationContext.SetSynchronizationContext(null);
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
         var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
         app.OnCreate();
@@ -54,6 +55,9 @@ public class Phone
     public string Run(string linea)
     {
         string salida;
+        // The app runs as on the phone's own thread, whatever context the caller has.
+        var contexto = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(null);
         try
         {
             Actualizar();
@@ -63,6 +67,10 @@ public class Phone
         catch (Exception e)
         {
             salida = "error: " + (e is TargetInvocationException t ? t.InnerException : e);
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(contexto);
         }
         return salida;
     }
@@ -270,7 +278,7 @@ public class Phone
         var todos = Todos(Visible()).ToList();
         bool Es(Element e) => e.StyleId == que || e switch
         {
-            Button b => b.Text == que,
+            Button b => string.Equals(b.Text, que, StringComparison.OrdinalIgnoreCase),
             ImageButton ib => Fuente(ib.Source) == que || SemanticProperties.GetHint(ib) == que,
             _ => false
         } || (Gestos(e).Any() && Todos(e).Any(x => x is Label l && l.Text?.Trim() == que || x is Image i && Fuente(i.Source) == que));

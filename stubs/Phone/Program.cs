@@ -5,6 +5,7 @@ string data = "phone-data";
 for (int i = 0; i + 1 < args.Length; i += 2)
     if (args[i] == "--data") data = args[i + 1];
 
+PhoneHost.Screen.Quitting += () => Environment.Exit(0);
 var phone = Phone.Start(data, Console.Out);
 Console.WriteLine(phone.Run("show"));
 string linea;
