@@ -1,18 +1,15 @@
 using System.Collections.ObjectModel;
-using CommunityToolkit.Mvvm.ComponentModel;
+using SelfServiceApp.Datos_Model_V;
 using SelfServiceApp.Datos_Model_N;
 
 namespace SelfServiceApp.Notificaciones_CLS_V
 {
-    public class Notificaciones_CLS : ObservableObject
+    public class Notificaciones_CLS : Lista_CLS<Notificaciones_Model>
     {
-        string titulo = "Mensagens";
-        bool isOcupado;
-        ObservableCollection<Notificaciones_Model> lista = new();
-
-        public string Titulo { get => titulo; set => SetProperty(ref titulo, value); }
-        public bool IsOcupado { get => isOcupado; set => SetProperty(ref isOcupado, value); }
-        public ObservableCollection<Notificaciones_Model> Lista { get => lista; set => SetProperty(ref lista, value); }
+        public Notificaciones_CLS()
+        {
+            Titulo = "Mensagens";
+        }
 
         // Rearma la lista con Globales.Mensajes, el mas nuevo primero.
         public int Lista_Leer

@@ -1,18 +1,14 @@
 using System.Collections.ObjectModel;
-using CommunityToolkit.Mvvm.ComponentModel;
 using SelfServiceApp.Datos_Model_V;
 
 namespace SelfServiceApp.Postos_CLS_V
 {
-    public class Postos_CLS : ObservableObject
+    public class Postos_CLS : Lista_CLS<Datos_Model>
     {
-        string titulo = "Postos na sua região";
-        bool isOcupado;
-        ObservableCollection<Datos_Model> lista = new();
-
-        public string Titulo { get => titulo; set => SetProperty(ref titulo, value); }
-        public bool IsOcupado { get => isOcupado; set => SetProperty(ref isOcupado, value); }
-        public ObservableCollection<Datos_Model> Lista { get => lista; set => SetProperty(ref lista, value); }
+        public Postos_CLS()
+        {
+            Titulo = "Postos na sua região";
+        }
 
         // Postos en Globales.Fn_Trama: 2 bytes cantidad, y por posto str Imagen, Fecha, Desc, Valor, Dir, Coordenada.
         public int Lista_Leer

@@ -1,19 +1,9 @@
-using System.Collections.ObjectModel;
-using CommunityToolkit.Mvvm.ComponentModel;
 using SelfServiceApp.Datos_Model_V;
 
 namespace SelfServiceApp.Saldo_CLS_V
 {
-    public class Saldo_CLS : ObservableObject
+    public class Saldo_CLS : Lista_CLS<Datos_Model>
     {
-        string titulo = "";
-        bool isOcupado;
-        ObservableCollection<Datos_Model> lista = new();
-
-        public string Titulo { get => titulo; set => SetProperty(ref titulo, value); }
-        public bool IsOcupado { get => isOcupado; set => SetProperty(ref isOcupado, value); }
-        public ObservableCollection<Datos_Model> Lista { get => lista; set => SetProperty(ref lista, value); }
-
         // Recibe el largo de la respuesta que esta en Globales.Fn_Trama.
         public int Lista_Leer
         {

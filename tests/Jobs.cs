@@ -43,6 +43,7 @@ public class Jobs
         Assert.Equal(32, Globales.Id_RND.Length);
         lock (f.Estado) Assert.True(f.Estado.Devices.ContainsKey(Globales.Id_RND));
         Assert.Equal(1, Globales.Estado);
+        Assert.Equal("stays on Log in", Run("tab Saldo"));
     }
 
     [Fact]
