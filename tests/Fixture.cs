@@ -21,7 +21,7 @@ class Registro : TextWriter
 
 // The server stand-in on a free loopback port and the app, started in this process by the phone
 // stand-in as Android starts it. One app per process: the jobs run in order on it.
-public class App_Fixture
+public class App_Fixture : IDisposable
 {
     public readonly string Dir = Path.Combine(Path.GetTempPath(), "selfservice-tests-" + Guid.NewGuid().ToString("N")[..8]);
     internal readonly Registro ServerLog = new(), PhoneOut = new();
@@ -42,6 +42,11 @@ public class App_Fixture
     }
 
     public string Run(string command) => Phone.Run(command);
+
+    public void Dispose()
+    {
+        foreach (var p in Other_Phone.Started) p.Dispose();
+    }
 
     // Polls the screen until it shows every text, as a person waits for the page.
     public string Screen(params string[] texts)
@@ -77,6 +82,7 @@ public sealed class Other_Phone : IDisposable
 {
     readonly Process p;
     readonly Registro salida = new();
+    internal static readonly List<Other_Phone> Started = new();
 
     public Other_Phone(App_Fixture f, string dataDir)
     {
@@ -85,6 +91,7 @@ public sealed class Other_Phone : IDisposable
         psi.Environment["SELFSERVICE_SERVER"] = "127.0.0.1";
         psi.Environment["SELFSERVICE_PORT"] = f.Port.ToString();
         p = Process.Start(psi);
+        Started.Add(this);
         p.OutputDataReceived += (s, e) => { if (e.Data != null) salida.WriteLine(e.Data); };
         p.BeginOutputReadLine();
     }
