@@ -202,14 +202,13 @@ namespace AndroidX.Core.App
 
 namespace PhoneHost
 {
-    // The phone itself: its data folder, what it prints, what the app opened.
+    // The phone itself: its data folder, what it prints, what the app started and copied.
     public static class Telefono
     {
         public static string DataDir { get; set; } = Path.Combine(Path.GetTempPath(), "selfservice-phone");
         public static TextWriter Out { get; set; } = Console.Out;
         public static Android.App.NotificationManager Notifications { get; } = new();
         public static List<Android.Content.Intent> StartedActivities { get; } = new();
-        public static List<string> Opened { get; } = new();
         public static string ClipboardText { get; set; }
 
         public static void Log(string line)

@@ -182,7 +182,6 @@ namespace Microsoft.Maui
     {
         static Task<bool> Abrir(string que)
         {
-            Telefono.Opened.Add(que);
             Telefono.Log("opens: " + que);
             return Task.FromResult(true);
         }

@@ -19,7 +19,6 @@ namespace Plugin.Fingerprint.Abstractions
     {
         public bool Authenticated => Status == FingerprintAuthenticationResultStatus.Succeeded;
         public FingerprintAuthenticationResultStatus Status { get; set; }
-        public string ErrorMessage { get; set; }
     }
 
     public interface IFingerprint
