@@ -87,14 +87,19 @@ namespace Microsoft.Maui
         };
     }
 
+    // Work for the UI goes to the phone's main thread.
     class Dispatcher_Telefono : IDispatcher, IDispatcherProvider
     {
-        public bool IsDispatchRequired => false;
+        public bool IsDispatchRequired => !Main_Thread.IsMain;
         public IDispatcher GetForCurrentThread() => this;
-        public bool Dispatch(Action action) { action(); return true; }
+        public bool Dispatch(Action action)
+        {
+            if (IsDispatchRequired) Main_Thread.Post(action); else action();
+            return true;
+        }
         public bool DispatchDelayed(TimeSpan delay, Action action)
         {
-            Task.Delay(delay).ContinueWith(_ => action());
+            Task.Delay(delay).ContinueWith(_ => Main_Thread.Post(action));
             return true;
         }
         public IDispatcherTimer CreateTimer() => new Temporizador();
@@ -106,7 +111,7 @@ namespace Microsoft.Maui
             public bool IsRepeating { get; set; } = true;
             public bool IsRunning => timer != null;
             public event EventHandler Tick;
-            public void Start() => timer = new Timer(_ => { Tick?.Invoke(this, EventArgs.Empty); if (!IsRepeating) Stop(); }, null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
+            public void Start() => timer = new Timer(_ => Main_Thread.Post(() => { Tick?.Invoke(this, EventArgs.Empty); if (!IsRepeating) Stop(); }), null, Interval, IsRepeating ? Interval : Timeout.InfiniteTimeSpan);
             public void Stop() { timer?.Dispose(); timer = null; }
         }
     }
@@ -260,6 +265,65 @@ namespace Microsoft.Maui
 namespace PhoneHost
 {
     using Microsoft.Maui;
+
+    // The phone's main thread (Android's main looper): the app's UI work, the continuations of its
+    // awaits and what other threads dispatch run there one at a time, as on the device.
+    public static class Main_Thread
+    {
+        static readonly System.Collections.Concurrent.BlockingCollection<Action> cola = new();
+        static readonly Contexto contexto = new();
+        static Thread hilo;
+        public static bool IsMain => Thread.CurrentThread == hilo;
+
+        class Contexto : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state) => Main_Thread.Post(() => d(state));
+            public override void Send(SendOrPostCallback d, object state) => Run(() => { d(state); return 0; });
+            public override SynchronizationContext CreateCopy() => this;
+        }
+
+        public static void Start()
+        {
+            hilo = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(contexto);
+                foreach (var trabajo in cola.GetConsumingEnumerable())
+                {
+                    try { trabajo(); }
+                    catch (Exception e) { Telefono.Log("app error: " + e); }
+                }
+            }) { IsBackground = true, Name = "main" };
+            hilo.Start();
+        }
+
+        public static void Post(Action trabajo) => cola.Add(trabajo);
+
+        // On the main thread: runs what is posted until the task ends (at most the timeout).
+        public static bool Wait(Task task, TimeSpan timeout)
+        {
+            var fin = DateTime.UtcNow + timeout;
+            while (!task.IsCompleted && DateTime.UtcNow < fin)
+                if (cola.TryTake(out var trabajo, 50))
+                {
+                    try { trabajo(); }
+                    catch (Exception e) { Telefono.Log("app error: " + e); }
+                }
+            return task.IsCompleted;
+        }
+
+        // Runs f on the main thread and waits for its result.
+        public static T Run<T>(Func<T> f)
+        {
+            if (IsMain) return f();
+            var resultado = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Post(() =>
+            {
+                try { resultado.SetResult(f()); }
+                catch (Exception e) { resultado.SetException(e); }
+            });
+            return resultado.Task.GetAwaiter().GetResult();
+        }
+    }
 
     public record Alert(string Title, string Message, string[] Buttons, TaskCompletionSource<string> Answer);
 

@@ -20,14 +20,17 @@ public class Phone
     {
         Telefono.DataDir = Path.GetFullPath(dataDir);
         Telefono.Out = salida;
-        SynchronizationContext.SetSynchronizationContext(null);
-        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
-        var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
-        app.OnCreate();
-        new MainActivity().PerformCreate(null);
-        var phone = new Phone();
-        phone.Actualizar();
-        return phone;
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.GetCultureInfo("pt-BR");
+        Main_Thread.Start();
+        return Main_Thread.Run(() =>
+        {
+            var app = new MainApplication(IntPtr.Zero, JniHandleOwnership.DoNotTransfer);
+            app.OnCreate();
+            new MainActivity().PerformCreate(null);
+            var phone = new Phone();
+            phone.Actualizar();
+            return phone;
+        });
     }
 
     Shell Shell => Screen.Window.Page as Shell;
@@ -52,27 +55,37 @@ public class Phone
         foreach (var cam in Todos(p).OfType<CameraView>()) cam.Load_Cameras();
     }
 
+    // A command runs on the phone's main thread, as a touch does; while the person waits, the
+    // phone goes on working.
     public string Run(string linea)
     {
-        string salida;
-        // The app runs as on the phone's own thread, whatever context the caller has.
-        var contexto = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(null);
+        if (linea.StartsWith("wait "))
+        {
+            if (double.TryParse(linea[5..], CultureInfo.InvariantCulture, out double segundos))
+                Thread.Sleep(TimeSpan.FromSeconds(segundos));
+            linea = "";
+        }
+        return Main_Thread.Run(() => Comando_Main(linea));
+    }
+
+    string Comando_Main(string linea)
+    {
+        if (linea == "")
+        {
+            Actualizar();
+            return "ok";
+        }
         try
         {
             Actualizar();
-            salida = Comando(linea.Trim());
+            string salida = Comando(linea.Trim());
             Actualizar();
+            return salida;
         }
         catch (Exception e)
         {
-            salida = "error: " + (e is TargetInvocationException t ? t.InnerException : e);
+            return "error: " + (e is TargetInvocationException t ? t.InnerException : e);
         }
-        finally
-        {
-            SynchronizationContext.SetSynchronizationContext(contexto);
-        }
-        return salida;
     }
 
     string Comando(string linea)
@@ -123,9 +136,6 @@ public class Phone
                 FirebasePushNotificationManager.Deliver(arg);
                 return "ok";
             case "clipboard": return "clipboard: " + Telefono.ClipboardText;
-            case "wait":
-                Thread.Sleep(TimeSpan.FromSeconds(double.Parse(arg, CultureInfo.InvariantCulture)));
-                return "ok";
             default: return "commands: show, type NAME TEXT, tap TEXT, tab NAME, refresh, swipe ROW ITEM, tap-row ROW, choose BUTTON, back, scan TEXT, photo, finger none|ok|fail, push TEXT, clipboard, wait SECONDS, quit";
         }
     }
@@ -136,7 +146,7 @@ public class Phone
             foreach (var tab in item.Items)
                 if (tab.Title == nombre || tab.Route == nombre)
                 {
-                    Shell.GoToAsync("///Home/" + tab.Route).Wait(TimeSpan.FromSeconds(15));
+                    Main_Thread.Wait(Shell.GoToAsync("///Home/" + tab.Route), TimeSpan.FromSeconds(15));
                     return Shell.CurrentItem.CurrentItem == tab ? "ok" : "stays on " + Visible()?.Title;
                 }
         return "no tab " + nombre;
