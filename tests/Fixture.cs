@@ -34,7 +34,7 @@ public class App_Fixture : IDisposable
     public App_Fixture()
     {
         Estado = Estado.Cargar(Path.Combine(Dir, "server"));
-        Server = new Servidor(Estado, Estado.Leer_Seed(), ServerLog) { Segundos_Por_Paso = 500 };
+        Server = new Servidor(Estado, Estado.Leer_Seed(), ServerLog) { Milisegundos_Por_Paso = 500 };
         Port = Server.Escuchar(0, 1);
         Environment.SetEnvironmentVariable("SELFSERVICE_SERVER", "127.0.0.1");
         Environment.SetEnvironmentVariable("SELFSERVICE_PORT", Port.ToString());

@@ -36,7 +36,7 @@ class Servidor
     readonly AES128 aes = new();
     readonly List<Sesion> sesiones = new();
     readonly List<Llenado> llenados = new();
-    public int Segundos_Por_Paso = 1000;
+    public int Milisegundos_Por_Paso = 1000;
 
     public Servidor(Estado estado, Seed seed, TextWriter log)
     {
@@ -424,7 +424,7 @@ class Servidor
         double litros = 0;
         while (l.Estado != 0)
         {
-            await Task.Delay(Segundos_Por_Paso);
+            await Task.Delay(Milisegundos_Por_Paso);
             lock (estado)
             {
                 lock (llenados) l.Adelante = llenados.TakeWhile(x => x != l).Count(x => x.Pump == l.Pump);
