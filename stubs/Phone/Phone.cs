@@ -213,10 +213,14 @@ public class Phone
     {
         foreach (var e in Todos(pagina))
         {
-            if (e is ItemsView iv && iv.ItemsSource != null && iv.ItemTemplate != null)
-                foreach (var item in iv.ItemsSource) yield return Fila(item, iv.ItemTemplate);
-            if (e is ListView lv && lv.ItemsSource != null && lv.ItemTemplate != null)
-                foreach (var item in lv.ItemsSource) yield return Fila(item, lv.ItemTemplate);
+            var (fuente, plantilla) = e switch
+            {
+                ItemsView iv => (iv.ItemsSource, iv.ItemTemplate),
+                ListView lv => (lv.ItemsSource, lv.ItemTemplate),
+                _ => (null, null)
+            };
+            if (fuente != null && plantilla != null)
+                foreach (var item in fuente) yield return Fila(item, plantilla);
         }
     }
 
