@@ -118,6 +118,14 @@ public partial class Notificaciones : ContentPage
             k++;
         }
 
+        if (Globales.Fn_Respuesta == 0)
+        {
+            DisplayActionSheet("DB ERROR #3", "", "OK");
+            Genera_Content_Str_Busy = false;
+            return;
+        }
+
+
 		// Setting Lista_Leer to 0 tells Mi_Notificaciones_CLS to reload the list.
 		Mi_Notificaciones_CLS.Lista_Leer = 0; 
 

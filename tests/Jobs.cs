@@ -162,7 +162,7 @@ public class Jobs
         Screen("*Novas Mensagens <mensagens_nova.png>");
         Run("tab Saldo");
         Run("tab Notificaciones");
-        Screen("*Mensagens <mensagens.png>");
+        Assert.DoesNotContain("ALERT:", Screen("*Mensagens <mensagens.png>", "#1", "Bem-vindo"));
 
         Assert.Equal("ok", Run("swipe 1 Apagar"));
         Assert.DoesNotContain("Bem-vindo", Run("show"));

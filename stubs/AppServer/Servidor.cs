@@ -346,12 +346,8 @@ class Servidor
             estado.Guardar();
             return;
         }
+        // None new: 1 with a count of 0, as Notificaciones reads 0 as a server fault.
         var nuevos = a.Messages.Where(m => !m.Delivered).Take(50).ToList();
-        if (nuevos.Count == 0)
-        {
-            Enviar(s, new byte[] { 5, 4, 0 });
-            return;
-        }
         var w = new Escritor(5, 4, 1).Count(nuevos.Count);
         foreach (var m in nuevos)
             w.Int(m.Id).Str(m.Texto).Int(m.Texto_Size).Str(m.Foto).Int(m.Foto_HR).Str(m.Link).Str(m.Endereco)
