@@ -2,17 +2,7 @@ using SelfServiceApp.Datos_Model_V;
 
 namespace SelfServiceApp.Saldo_CLS_V
 {
-    public class Saldo_CLS : Lista_CLS<Datos_Model>
+    public class Saldo_CLS : Extrato_CLS
     {
-        // Recibe el largo de la respuesta que esta en Globales.Fn_Trama.
-        public int Lista_Leer
-        {
-            set
-            {
-                string Tit = Titulo;
-                Lista = Datos_Model.Extrato_Leer(value, ref Tit);
-                Titulo = Tit;
-            }
-        }
     }
 }
