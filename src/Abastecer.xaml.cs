@@ -73,7 +73,7 @@ public partial class Abastecer : ContentPage
 				Res = Res.Substring(i+20);
 				// An optional leading slash is dropped so the identifier sent to the server is
 				// "ABC12" either way.
-				if (Res.Substring(0,1)== "/")
+				if (Res.StartsWith("/"))
 				{
                     Res = Res.Substring(1);
                 }
@@ -94,8 +94,8 @@ public partial class Abastecer : ContentPage
 
 
 	/// <summary>
-	/// Formats to two decimals whatever the culture's separator: 3 gives "3.00", 3.5 gives "3.50",
-	/// and 3,5 gives "3,50".
+	/// Formats to two decimals with the culture's separator: under pt-BR 3 gives "3,00" and 3,5
+	/// gives "3,50".
 	/// </summary>
 	String Dobl_2_decimales(double N)
 	{
@@ -108,7 +108,7 @@ public partial class Abastecer : ContentPage
 		}
 		if (i == -1)
 		{
-			str += ".00";
+			str += System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator + "00";
 		}
 		else if(i == str.Length -2)
 		{
@@ -129,14 +129,14 @@ public partial class Abastecer : ContentPage
 		}
 		if (i == -1)
 		{
-			str += ".00";
+			str += System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator + "00";
 		}
 		else if (i == str.Length - 2)
 		{
 			str += "0";
 		}
 
-		// Left-pads with spaces to at least 7 characters: 3.5 gives "   3.50".
+		// Left-pads with spaces to at least 7 characters: 3,5 gives "   3,50".
 		while(str.Length < 7)
 		{
 			str = " "+ str;
@@ -346,11 +346,11 @@ public partial class Abastecer : ContentPage
         Globales.Fn_Espero_Fn = 55;
         Globales.Fn_Encryptada = true;
         // Setting Fn_Enviar hands the frame to whatever sends it. The reply comes back in
-        // Fn_Trama, Fn_Respuesta and Fn_Respondio, so both response fields are zeroed here before
-        // waiting.
-        Globales.Fn_Enviar = 1;
+        // Fn_Trama, Fn_Respuesta and Fn_Respondio, so both response fields are zeroed before it is
+        // set.
         Globales.Fn_Respuesta = 0;
         Globales.Fn_Respondio = 0;
+        Globales.Fn_Enviar = 1;
 
 		Respondio = 0;
 		while (Globales.Fn_Respondio == 0)
@@ -530,9 +530,10 @@ public partial class Abastecer : ContentPage
 
 		Busca_Bomba_Str_Busy = true;
 
-		Globales.Abastecer_Valor = Convert.ToDouble(Abastecer_Valor.Text);
+		double.TryParse(Abastecer_Valor.Text, out Globales.Abastecer_Valor);
 
-		// The R$1,00 minimum applies only to money payments.
+		// The R$1,00 minimum applies only to money payments; an empty or unreadable amount counts
+		// as 0.
 		if ((PAGA_CON_PONTOS==0) && (Globales.Abastecer_Valor < 1))
 		{
 			DisplayActionSheet("O valor minimo por abastecimento e R$1,00", "", "OK");
@@ -577,9 +578,9 @@ public partial class Abastecer : ContentPage
         Globales.Fn_Trama_Len = Trama_Pos;
         Globales.Fn_Espero_Fn = 56;
         Globales.Fn_Encryptada = true;
-        Globales.Fn_Enviar = 1;
         Globales.Fn_Respuesta = 0;
         Globales.Fn_Respondio = 0;
+        Globales.Fn_Enviar = 1;
 
 		Respondio = 0;
 		while (Globales.Fn_Respondio == 0)
@@ -737,9 +738,9 @@ public partial class Abastecer : ContentPage
 		Globales.Fn_Trama_Len = Trama_Pos;
 		Globales.Fn_Espero_Fn = 57;
 		Globales.Fn_Encryptada = true;
-		Globales.Fn_Enviar = 1;
 		Globales.Fn_Respuesta = 0;
 		Globales.Fn_Respondio = 0;
+		Globales.Fn_Enviar = 1;
 
 		Respondio = 0;
 		while (Globales.Fn_Respondio == 0)
@@ -792,6 +793,7 @@ public partial class Abastecer : ContentPage
 		Cargar.IsVisible = false;
         Cargando.IsVisible = false;
         cameraView.StartCameraAsync();
+        Busca_Bomba_Stop = false;
 
         Busca_Bomba_Str_Busy = false;
 

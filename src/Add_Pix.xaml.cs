@@ -56,8 +56,8 @@ public partial class Add_Pix : ContentPage
     }
 
     /// <summary>
-    /// Rounds to cents and pads the decimals: 5 gives "5.00", 5.5 gives "5.5" + "0". The separator
-    /// follows the current culture, so the integer case appends "." even where "," is used.
+    /// Rounds to cents and pads the decimals with the current culture's separator: under pt-BR 5
+    /// gives "5,00", 5,5 gives "5,5" + "0".
     /// </summary>
     private string Dobl_2_decimales(double N)
     {
@@ -74,7 +74,7 @@ public partial class Add_Pix : ContentPage
         }
         if (pos == -1)
         {
-            mStr = mStr + ".00";
+            mStr = mStr + System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator + "00";
 
 
         }
@@ -94,7 +94,7 @@ public partial class Add_Pix : ContentPage
 
     /// <summary>
     /// Same as Dobl_2_decimales, then left-pads with spaces to at least 7 chars, e.g. 5 gives "
-    /// 5.00".
+    /// 5,00".
     /// </summary>
     private string Dobl_2_decimales_Len_8(double N)
     {
@@ -111,7 +111,7 @@ public partial class Add_Pix : ContentPage
         }
         if (pos == -1)
         {
-            mStr = mStr + ".00";
+            mStr = mStr + System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator + "00";
 
         }
         else
@@ -302,9 +302,9 @@ public partial class Add_Pix : ContentPage
         
 
         Globales.Fn_Encryptada = true;
-        Globales.Fn_Enviar = 1;
         Globales.Fn_Respuesta = 0;
         Globales.Fn_Respondio = 0;
+        Globales.Fn_Enviar = 1;
         int timeout = 0;
         while (Globales.Fn_Respondio == 0)
         {

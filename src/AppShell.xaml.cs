@@ -65,13 +65,13 @@ public partial class AppShell : Shell
         });
 
 
-        while (Globales.Estado < 1)
+        for (int x = 0; (Globales.Estado < 1) && (x < 100); x++) // about 10 s, as a request waits
             Thread.Sleep(100);
         if(running)
             InitializeComponent();
 
         Iconos_ViewModel Obj = (Iconos_ViewModel)this.BindingContext;
-        Obj.RegisterNotificationReceived();
+        Obj?.RegisterNotificationReceived();
     }
 
 
@@ -212,7 +212,14 @@ public partial class AppShell : Shell
             if (Pos > 32767) Pos -= 32767;
         }
         CChar_2_Int(Trama_Enc, Pos, Trama_Enc_Len - 2);
-        IP_Com.GetStream().Write(Trama_Enc);
+        try
+        {
+            IP_Com.GetStream().Write(Trama_Enc);
+        }
+        catch (Exception e)
+        {
+
+        }
     }
 
     void IntentaConectar()
@@ -283,7 +290,7 @@ public partial class AppShell : Shell
                 }
                 catch (Exception e)
                 {
-
+                    IP_Com_Len = 0;
                 }
                 if (IP_Com_Len > 0)
                 {
@@ -482,15 +489,15 @@ public partial class AppShell : Shell
                     case 0x01: //VendasActuales
                         if (Globales.Fn_Espero_Fn == 41)
                         {
-                            Globales.Fn_Respondio = 1;
                             Globales.Fn_Respuesta = Trama[0];
+                            Globales.Fn_Respondio = 1;
                         }
                         break;
                     case 0x02: //Todas_VendasActuales
                         if (Globales.Fn_Espero_Fn == 42)
                         {
-                            Globales.Fn_Respondio = 1;
                             Globales.Fn_Respuesta = Trama[0];
+                            Globales.Fn_Respondio = 1;
                         }
                         break;
                     case 0x03: //BorraTokenFirebase
@@ -519,28 +526,28 @@ public partial class AppShell : Shell
                     case 0x01: //Saldo
                         if (Globales.Fn_Espero_Fn == 51)
                         {
-                            Globales.Fn_Respondio = 1;
                             Globales.Fn_Respuesta = Trama[0];
                             Globales.Fn_Trama_Len = Len_in;
                             Array.Copy(Trama, 1, Globales.Fn_Trama, 0, Len_in - 1);
+                            Globales.Fn_Respondio = 1;
                         }
                         break;
                     case 0x02: //Extrato
                         if (Globales.Fn_Espero_Fn == 52)
                         {
-                            Globales.Fn_Respondio = 1;
                             Globales.Fn_Respuesta = Trama[0];
                             Globales.Fn_Trama_Len = Len_in;
                             Array.Copy(Trama, 1, Globales.Fn_Trama, 0, Len_in - 1);
+                            Globales.Fn_Respondio = 1;
                         }
                         break;
                     case 0x03: //Pontos
                         if (Globales.Fn_Espero_Fn == 53)
                         {
-                            Globales.Fn_Respondio = 1;
                             Globales.Fn_Respuesta = Trama[0];
                             Globales.Fn_Trama_Len = Len_in;
                             Array.Copy(Trama, 1, Globales.Fn_Trama, 0, Len_in - 1);
+                            Globales.Fn_Respondio = 1;
                         }
                         break;
                     case 0x04: //Notificaciones Requerir_Notificaciones
@@ -571,10 +578,10 @@ public partial class AppShell : Shell
                     case 0x05: //Requerir_Abastecer
                         if (Globales.Fn_Espero_Fn == 55)
                         {
-                            Globales.Fn_Respondio = 1;
                             Globales.Fn_Respuesta = Trama[0];
                             Globales.Fn_Trama_Len = Len_in;
                             Array.Copy(Trama, 1, Globales.Fn_Trama, 0, Len_in - 1);
+                            Globales.Fn_Respondio = 1;
                         }
                         break;
 
@@ -583,20 +590,20 @@ public partial class AppShell : Shell
                             Globales.Abastecer_Abasteciendo = false;
                         if (Globales.Fn_Espero_Fn == 56)
                         {
-                            Globales.Fn_Respondio = 1;
                             Globales.Fn_Respuesta = Trama[0];
                             Globales.Fn_Trama_Len = Len_in;
                             Array.Copy(Trama, 1, Globales.Fn_Trama, 0, Len_in - 1);
+                            Globales.Fn_Respondio = 1;
                         }
                         break;
 
                     case 0x07: //Carregar
                         if (Globales.Fn_Espero_Fn == 57)
                         {
-                            Globales.Fn_Respondio = 1;
                             Globales.Fn_Respuesta = Trama[0];
                             Globales.Fn_Trama_Len = Len_in;
                             Array.Copy(Trama, 1, Globales.Fn_Trama, 0, Len_in - 1);
+                            Globales.Fn_Respondio = 1;
                         }
                         break;
 
@@ -622,10 +629,10 @@ public partial class AppShell : Shell
                     case 0x09: //BorraToken (Firebase)
                         if (Globales.Fn_Espero_Fn == 59)
                         {
-                            Globales.Fn_Respondio = 1;
                             Globales.Fn_Respuesta = Trama[0];
                             Globales.Fn_Trama_Len = Len_in;
                             Array.Copy(Trama, 1, Globales.Fn_Trama, 0, Len_in - 1);
+                            Globales.Fn_Respondio = 1;
                         }
 
                         break;

@@ -158,9 +158,10 @@ namespace SelfServiceApp {
                         Globales.Fn_Enviar = 1;
                         Globales.Fn_Respuesta = 0;
                         Globales.Fn_Respondio = 0;
-                        // The modal is closed before the thank-you sheet is awaited.
-                        Navigation.PopModalAsync();
+                        // The thank-you sheet is answered while the page is shown, then the modal
+                        // is closed.
                         await DisplayActionSheet("Obrigado pela foto", "", "OK");
+                        await Navigation.PopModalAsync();
                     }
                     catch(Exception ex)
                     {

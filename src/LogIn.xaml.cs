@@ -147,6 +147,12 @@ public partial class LogIn : ContentPage
         return true;
     }
 
+    // The password is kept as a PBKDF2 hash, salted with this device's Id_RND.
+    string Pass_Hash(string Pass)
+    {
+        return Convert.ToHexString(System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(Pass, System.Text.Encoding.ASCII.GetBytes(Globales.Id_RND), 100000, System.Security.Cryptography.HashAlgorithmName.SHA256, 32));
+    }
+
     private async void Button_Enviar(System.Object sender, System.EventArgs e)
     {
         string Nro = Telefono_txt.Text;
@@ -186,7 +192,7 @@ public partial class LogIn : ContentPage
         Preferences.Set("Telefono", Nro);
         Preferences.Set("CPF", CPF);
         Preferences.Set("Nomes", Nome);
-        Preferences.Set("Pass", P1);
+        Preferences.Set("Pass", Pass_Hash(P1));
         Preferences.Set("Referido", Referido);
 
         Globales.Telefono = Preferences.Get("Telefono", string.Empty);
@@ -240,9 +246,9 @@ public partial class LogIn : ContentPage
         Globales.Fn_Espero_Fn = 41;
         Globales.Fn_Encryptada = true;
 
-        Globales.Fn_Enviar = 1;
         Globales.Fn_Respuesta = 0;
         Globales.Fn_Respondio = 0;
+        Globales.Fn_Enviar = 1;
 
         x = 0; while (Globales.Fn_Respondio == 0) { if (x > 20) { await DisplayActionSheet("N o foi posible conectar com o servidor", "", "OK"); return; } else { System.Threading.Thread.Sleep(500); x++; } }
 
@@ -289,9 +295,9 @@ public partial class LogIn : ContentPage
         Globales.Fn_Espero_Fn = 42;
         Globales.Fn_Encryptada = true;
 
-        Globales.Fn_Enviar = 1;
         Globales.Fn_Respuesta = 0;
         Globales.Fn_Respondio = 0;
+        Globales.Fn_Enviar = 1;
 
         x = 0; while (Globales.Fn_Respondio == 0) { if (x > 20) { await DisplayActionSheet("Não foi posible conectar com o servidor", "", "OK"); return; } else { System.Threading.Thread.Sleep(500); x++; } }
 
@@ -338,7 +344,10 @@ public partial class LogIn : ContentPage
             return;
         }
 
-        if (PW != Preferences.Get("Pass", string.Empty))
+        string Pass = Preferences.Get("Pass", string.Empty);
+        if (PW == Pass) // earlier versions kept it in plain text
+            Preferences.Set("Pass", Pass = Pass_Hash(PW));
+        if (Pass_Hash(PW) != Pass)
         {
             Advertencia.IsVisible = true;
             await DisplayActionSheet("Senha errada", "", "OK");

@@ -11,7 +11,7 @@ namespace SelfServiceApp;
 [Activity(Theme = "@style/Maui.SplashTheme", MainLauncher = true, ConfigurationChanges = ConfigChanges.ScreenSize | ConfigChanges.Orientation | ConfigChanges.UiMode | ConfigChanges.ScreenLayout | ConfigChanges.SmallestScreenSize | ConfigChanges.Density, Label = "SELF SERVICE")]
 public class MainActivity : MauiAppCompatActivity
 {
-    const string OPSTR_POST_NOTIFICATION = "OP_POST_NOTIFICATION";
+    const string OPSTR_POST_NOTIFICATION = "android:post_notification";
 
     protected override void OnCreate(Bundle savedInstanceState)
     {

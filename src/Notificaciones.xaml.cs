@@ -97,9 +97,9 @@ public partial class Notificaciones : ContentPage
         Globales.Fn_Espero_Fn = Fn_Numero.MENSAJE_1_LEER;
         Globales.Fn_Encryptada = true;
 
-        Globales.Fn_Enviar = 1;
         Globales.Fn_Respuesta = 0;
         Globales.Fn_Respondio = 0;
+        Globales.Fn_Enviar = 1;
 
         k = 0;
         // Polls for a reply: 21 waits of 500 ms before giving up, so it can block for about 10.5

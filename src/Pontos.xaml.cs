@@ -120,9 +120,9 @@ public partial class Pontos : ContentPage
         Globales.Fn_Espero_Fn = 52;
         Globales.Fn_Encryptada = true;
 
-        Globales.Fn_Enviar = 1;
         Globales.Fn_Respuesta = 0;
         Globales.Fn_Respondio = 0;
+        Globales.Fn_Enviar = 1;
 
         timeout = 0;
         // Blocks the calling thread while polling every 500 ms; it gives up after 21 waits, about

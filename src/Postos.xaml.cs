@@ -98,9 +98,9 @@ public partial class Postos : ContentPage
 
         Globales.Fn_Espero_Fn = 0x33;
         Globales.Fn_Encryptada = true;
-        Globales.Fn_Enviar = 1;
         Globales.Fn_Respuesta = 0;
         Globales.Fn_Respondio = 0;
+        Globales.Fn_Enviar = 1;
 
         Espera = 0;
 

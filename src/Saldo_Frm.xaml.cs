@@ -43,13 +43,13 @@ public partial class Saldo : ContentPage
             {
                 this.BindingContext = Mi_Saldo_CLS;
             }
-            Globales.Nueva_Venta = false;
             // Boton_ESPERAR is shared across pages; if another action holds it, this load is
-            // skipped, but Nueva_Venta is already cleared.
+            // skipped and Nueva_Venta stays set for the next appearance.
             if (Globales.Boton_ESPERAR)
             {
                 return;
             }
+            Globales.Nueva_Venta = false;
             Globales.Boton_ESPERAR = true;
             Mi_Saldo_CLS.IsOcupado = true;
             Genera_Content_Str();
@@ -127,13 +127,13 @@ public partial class Saldo : ContentPage
         }
         Globales.Fn_Trama_Len = t;
 
-        // Fields of Globales are set before Fn_Enviar, which is assigned last among the request
-        // fields and followed by clearing the reply flags.
+        // Fields of Globales are set before Fn_Enviar, which is assigned last, after the reply
+        // flags are cleared.
         Globales.Fn_Espero_Fn = 53;
         Globales.Fn_Encryptada = true;
-        Globales.Fn_Enviar = 1;
         Globales.Fn_Respuesta = 0;
         Globales.Fn_Respondio = 0;
+        Globales.Fn_Enviar = 1;
         // Polls every 500 ms; after t passes 20 (about 10.5 s) without Fn_Respondio the request is
         // treated as unreachable.
         for (t = 0; t < 25; t++)

@@ -84,12 +84,12 @@ public sealed class Other_Phone : IDisposable
     readonly Registro salida = new();
     internal static readonly List<Other_Phone> Started = new();
 
-    public Other_Phone(App_Fixture f, string dataDir)
+    public Other_Phone(App_Fixture f, string dataDir, int port = 0)
     {
         var psi = new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Phone.dll")}\" --data \"{dataDir}\"")
         { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
         psi.Environment["SELFSERVICE_SERVER"] = "127.0.0.1";
-        psi.Environment["SELFSERVICE_PORT"] = f.Port.ToString();
+        psi.Environment["SELFSERVICE_PORT"] = (port > 0 ? port : f.Port).ToString();
         p = Process.Start(psi);
         Started.Add(this);
         p.OutputDataReceived += (s, e) => { if (e.Data != null) salida.WriteLine(e.Data); };

@@ -1,3 +1,5 @@
+using System.Net.Sockets;
+using System.Reflection;
 using AppServer;
 using Microsoft.Maui;
 using PhoneHost;
@@ -44,6 +46,14 @@ public class Jobs
         lock (f.Estado) Assert.True(f.Estado.Devices.ContainsKey(Globales.Id_RND));
         Assert.Equal(1, Globales.Estado);
         Assert.Equal("stays on Log in", Run("tab Saldo"));
+
+        // With no server on its port, the app still opens on Log in, after its wait for the server.
+        var l = new TcpListener(System.Net.IPAddress.Loopback, 0);
+        l.Start();
+        int closed = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        using var offline = new Other_Phone(f, Path.Combine(f.Dir, "offline"), closed);
+        offline.Send("show", "CADASTRO");
     }
 
     [Fact]
@@ -80,6 +90,7 @@ public class Jobs
     [Fact]
     public void Job04_Password_enters_a_wrong_one_warns_and_a_second_start_asks_for_it()
     {
+        Assert.NotEqual("1234", Microsoft.Maui.Storage.Preferences.Get("Pass", ""));
         Run("type Pass_txt 9999");
         Run("tap ENTRAR");
         Screen("Senha errada\n(ENTRAR)");
@@ -181,6 +192,7 @@ public class Jobs
         Screen("[camera on]", "(Tirar Foto)");
         Run("photo");
         Run("tap Enviar");
+        Choose("OK", "Obrigado pela foto");
         App_Fixture.Until(() => f.ServerLog.ToString(), $"NOTE from {App_Fixture.Telefono}: Foto precio: {Globales.Id_RND}_");
         var upload = Directory.GetFiles(Path.Combine(f.Dir, "phone", "firebase-storage", "YOUR_FIREBASE_PROJECT.appspot.com"));
         Assert.StartsWith(Globales.Id_RND + "_", Path.GetFileName(Assert.Single(upload)));
@@ -208,7 +220,7 @@ public class Jobs
     {
         Run("tab Saldo");
         Assert.Equal("ok (pressed a hidden element)", Run("tap Hacer PIX"));
-        Screen("Saldo atual R$95.00", "[Adicionar_Valor: 0.00]");
+        Screen("Saldo atual R$95,00", "[Adicionar_Valor: 0,00]");
         Run("tap GERAR PIX");
         Choose("OK", "Deve adicionar um valor minimo de R$1,00");
         Run("type Adicionar_Valor 50,00");
@@ -231,8 +243,13 @@ public class Jobs
     {
         Run("tap Abastecer");
         Screen("[camera on]");
+        Run("scan https://qrpumps-host.example");
+        Choose("OK", "Codigo QR invalido ou bico em manutençao");
         Run("scan https://qrpumps-host.example/B1");
-        Screen("Bomba 1 Gasolina R$", "Posto Self Service Centro", "5,89", "Saldo R$145");
+        Screen("Bomba 1 Gasolina R$", "Posto Self Service Centro", "5,89", "Saldo R$145,00", "[Abastecer_Valor: 145,00]");
+        Run("type Abastecer_Valor");
+        Run("tap Abastecer");
+        Choose("OK", "O valor minimo por abastecimento e R$1,00");
         Run("type Abastecer_Valor 0,50");
         Run("tap Abastecer");
         Choose("OK", "O valor minimo por abastecimento e R$1,00");
@@ -280,6 +297,24 @@ public class Jobs
     public void Job17_Pings_are_answered_and_a_replaced_device_wipes_its_data_and_quits()
     {
         App_Fixture.Until(() => f.ServerLog.ToString(), "ping answered by");
+
+        // The server's side resets the connection: a refresh meanwhile finds no server; then the
+        // app connects again, answers pings and refreshes.
+        Run("tab Saldo");
+        var sesiones = (List<Sesion>)typeof(Servidor).GetField("sesiones", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f.Server);
+        lock (sesiones)
+            foreach (var s in sesiones.Where(s => s.Device?.Id == Globales.Id_RND))
+            {
+                s.Cliente.Client.LingerState = new LingerOption(true, 0);
+                s.Cliente.Close();
+            }
+        int antes = f.ServerLog.ToString().Length;
+        Run("refresh");
+        Choose("OK", "Não foi posible conectar com o servidor");
+        App_Fixture.Until(() => f.ServerLog.ToString()[antes..], "ping answered by");
+        lock (f.Estado) f.Estado.Accounts[App_Fixture.Telefono].Movements.Add(new Movement { Date = DateTime.Now, Desc = "Reconectado", Money = 1 });
+        Run("refresh");
+        Screen("Reconectado");
 
         string a = Path.Combine(f.Dir, "old"), b = Path.Combine(f.Dir, "new");
         using var old = new Other_Phone(f, a);
