@@ -147,10 +147,10 @@ public partial class LogIn : ContentPage
         return true;
     }
 
-    // The password is kept as a PBKDF2 hash, salted with this device's Id_RND.
+    // The password is kept as a PBKDF2 hash, salted with the phone number stored beside it.
     string Pass_Hash(string Pass)
     {
-        return Convert.ToHexString(System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(Pass, System.Text.Encoding.ASCII.GetBytes(Globales.Id_RND), 100000, System.Security.Cryptography.HashAlgorithmName.SHA256, 32));
+        return Convert.ToHexString(System.Security.Cryptography.Rfc2898DeriveBytes.Pbkdf2(Pass, System.Text.Encoding.ASCII.GetBytes(Preferences.Get("Telefono", string.Empty)), 100000, System.Security.Cryptography.HashAlgorithmName.SHA256, 32));
     }
 
     private async void Button_Enviar(System.Object sender, System.EventArgs e)
