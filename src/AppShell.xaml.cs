@@ -40,11 +40,11 @@ public partial class AppShell : Shell
 
     public AppShell()
     {
-        for(int x=1;x<1000;x++)
+        for(int x=1;x<Globales.Max_Mensajes;x++)
         {
             Globales.Mensajes[x].Id = 0; 
         }
-        Globales.Telefono = Preferences.Get("Telefono", string.Empty); ;
+        Globales.Telefono = Preferences.Get("Telefono", string.Empty);
         Globales.CPF = Preferences.Get("CPF", string.Empty);
         Globales.Nomes = Preferences.Get("Nomes", string.Empty);
         Globales.Id_RND = Preferences.Get("Id_RND", string.Empty);

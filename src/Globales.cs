@@ -83,10 +83,10 @@ namespace SelfServiceApp
                     return -1;
 
 
-                B1 = (int)Trama[Trama_Pos++];
-                B2 = (int)Trama[Trama_Pos++]; B2 <<= 8;
-                B3 = (int)Trama[Trama_Pos++]; B3 <<= 16;
-                B4 = (int)Trama[Trama_Pos++]; B4 <<= 24;
+                B1 = Trama[Trama_Pos++];
+                B2 = Trama[Trama_Pos++]; B2 <<= 8;
+                B3 = Trama[Trama_Pos++]; B3 <<= 16;
+                B4 = Trama[Trama_Pos++]; B4 <<= 24;
 
             }
             catch (Exception)
@@ -103,8 +103,8 @@ namespace SelfServiceApp
             int i = -1;
             int Leidos = -1;
 
-            B1 = (int)Trama[Trama_Pos++];
-            B2 = (int)Trama[Trama_Pos++]; B2 <<= 8;
+            B1 = Trama[Trama_Pos++];
+            B2 = Trama[Trama_Pos++]; B2 <<= 8;
 
             int Tam = B2 | B1;
 
@@ -138,8 +138,8 @@ namespace SelfServiceApp
             int Leidos = -1;
 
             ushort B1;
-            B1 = (ushort)Trama[Trama_Pos++];
-            ushort Tam = (ushort)(B1);
+            B1 = Trama[Trama_Pos++];
+            ushort Tam = B1;
 
             if (Tam == 0) //SIN DATO
                 return 0;
@@ -165,7 +165,7 @@ namespace SelfServiceApp
         }
         static int Cargar_Str_Boolean(ref bool Es_Nuevo, byte[] Trama, ref int Trama_Pos)
         {
-            int B1 = (ushort)Trama[Trama_Pos++];
+            int B1 = Trama[Trama_Pos++];
             if (B1 == 1)
                 Es_Nuevo = true;
             else
@@ -186,9 +186,9 @@ namespace SelfServiceApp
                 return (-1);
             if (B2 < 0)
                 return (-1);
-            if (B1 > (int)15)
+            if (B1 > 15)
                 return (-1);
-            if (B2 > (int)15)
+            if (B2 > 15)
                 return (-1);
 
             B2 <<= 4;
@@ -257,7 +257,7 @@ namespace SelfServiceApp
             B2 >>= 8;
 
             //COPIO LO QUE QUEDA --------------
-            string Trama_Comprimida = To_Hexa(B1) + To_Hexa(B2); ;
+            string Trama_Comprimida = To_Hexa(B1) + To_Hexa(B2);
 
             char Charsi;
             int Charsi_CONT;
@@ -278,7 +278,7 @@ namespace SelfServiceApp
             B2 = (N & 0B1111111100000000);
             B2 >>= 8;
 
-            return (To_Hexa((ushort)B1) + To_Hexa((ushort)B2));
+            return (To_Hexa(B1) + To_Hexa(B2));
         }
         public static void Mensajes_Salvar()
         {
@@ -307,7 +307,7 @@ namespace SelfServiceApp
             int B1 = 0;
 
             byte B2 = Mensaje[offset];
-            B1 = (int)Mensaje[offset + 1]; B1 <<= 8;
+            B1 = Mensaje[offset + 1]; B1 <<= 8;
 
             return (B2 | B1);
         }
@@ -650,7 +650,7 @@ namespace SelfServiceApp
         public static int Token_ReSend = 0;
         //------------------ MENSAJES ----------
         public static int To_Mensajes = 0;
-        public static Mensajes_type[] Mensajes = new Mensajes_type[1000];
+        public static Mensajes_type[] Mensajes = new Mensajes_type[Max_Mensajes];
         public static int[] Mensajes_Id = new int[Max_Mensajes];
         public static bool Nuevos_Mensajes = false; //FORE TO UPDATE SHOW NEW MESSAGE
         //------------------ NUEVA VENTA  ------------------
