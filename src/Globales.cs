@@ -234,18 +234,18 @@ namespace SelfServiceApp
             int len = Texto.Length;
 
             //COPIO LO QUE QUEDA --------------
-            string Trama_Comprimida = To_Hexa(len);
+            string Trama_Hexa = To_Hexa(len);
 
-            char Charsi;
-            int Charsi_CONT;
+            char Caracter;
+            int Caracter_Pos;
 
-            for (Charsi_CONT = 0; Charsi_CONT < Texto.Length; Charsi_CONT++)
+            for (Caracter_Pos = 0; Caracter_Pos < Texto.Length; Caracter_Pos++)
             {
-                Charsi = Char.Parse(Texto.Substring(Charsi_CONT, 1));
+                Caracter = Char.Parse(Texto.Substring(Caracter_Pos, 1));
 
-                Trama_Comprimida += To_Hexa(Charsi);
+                Trama_Hexa += To_Hexa(Caracter);
             }
-            return Trama_Comprimida;
+            return Trama_Hexa;
         }
         private static string Cargar_Str16(string Texto)
         {
@@ -257,18 +257,18 @@ namespace SelfServiceApp
             B2 >>= 8;
 
             //COPIO LO QUE QUEDA --------------
-            string Trama_Comprimida = To_Hexa(B1) + To_Hexa(B2);
+            string Trama_Hexa = To_Hexa(B1) + To_Hexa(B2);
 
-            char Charsi;
-            int Charsi_CONT;
+            char Caracter;
+            int Caracter_Pos;
 
-            for (Charsi_CONT = 0; Charsi_CONT < Texto.Length; Charsi_CONT++)
+            for (Caracter_Pos = 0; Caracter_Pos < Texto.Length; Caracter_Pos++)
             {
-                Charsi = Char.Parse(Texto.Substring(Charsi_CONT, 1));
+                Caracter = Char.Parse(Texto.Substring(Caracter_Pos, 1));
 
-                Trama_Comprimida += To_Hexa(Charsi);
+                Trama_Hexa += To_Hexa(Caracter);
             }
-            return Trama_Comprimida;
+            return Trama_Hexa;
         }
         private static string CChar_2_Str_Int(int N)
         {
@@ -282,23 +282,23 @@ namespace SelfServiceApp
         }
         public static void Mensajes_Salvar()
         {
-            string Trama_Comprimida = "";
+            string Trama_Hexa = "";
 
-            Trama_Comprimida = CChar_2_Str_Int(To_Mensajes);
+            Trama_Hexa = CChar_2_Str_Int(To_Mensajes);
             for (int i = 0; i < To_Mensajes; i++)
             {
-                Trama_Comprimida += Cargar_Str_Int(Mensajes[i].Id);
-                Trama_Comprimida += Cargar_Str(Mensajes[i].Texto);
-                Trama_Comprimida += Cargar_Str_Int(Mensajes[i].Texto_Size);
-                Trama_Comprimida += Cargar_Str(Mensajes[i].Foto);
-                Trama_Comprimida += Cargar_Str_Int(Mensajes[i].Foto_HR);
-                Trama_Comprimida += Cargar_Str(Mensajes[i].Link);
-                Trama_Comprimida += Cargar_Str(Mensajes[i].Endereco);
-                Trama_Comprimida += Cargar_Str(Mensajes[i].Fecha_Creado);
-                Trama_Comprimida += Cargar_Str(Mensajes[i].Fecha_Ver);
-                Trama_Comprimida += Cargar_Str_Boolean(Mensajes[i].Es_Nuevo);
+                Trama_Hexa += Cargar_Str_Int(Mensajes[i].Id);
+                Trama_Hexa += Cargar_Str(Mensajes[i].Texto);
+                Trama_Hexa += Cargar_Str_Int(Mensajes[i].Texto_Size);
+                Trama_Hexa += Cargar_Str(Mensajes[i].Foto);
+                Trama_Hexa += Cargar_Str_Int(Mensajes[i].Foto_HR);
+                Trama_Hexa += Cargar_Str(Mensajes[i].Link);
+                Trama_Hexa += Cargar_Str(Mensajes[i].Endereco);
+                Trama_Hexa += Cargar_Str(Mensajes[i].Fecha_Creado);
+                Trama_Hexa += Cargar_Str(Mensajes[i].Fecha_Ver);
+                Trama_Hexa += Cargar_Str_Boolean(Mensajes[i].Es_Nuevo);
             }
-            Preferences.Set("Mensajes", Trama_Comprimida);
+            Preferences.Set("Mensajes", Trama_Hexa);
 
 
         }
