@@ -15,13 +15,13 @@ namespace SelfServiceApp
             Cifrador.Key = Key;
         }
 
-        public void AES_Enctypt(byte[] Bloque)
+        public void AES_Encrypt(byte[] Bloque)
         {
             lock (Cifrador)
                 Cifrador.EncryptEcb(Bloque.AsSpan(0, 16), Bloque.AsSpan(0, 16), PaddingMode.None);
         }
 
-        public void AES_UnEnctypt(byte[] Bloque)
+        public void AES_Decrypt(byte[] Bloque)
         {
             lock (Cifrador)
                 Cifrador.DecryptEcb(Bloque.AsSpan(0, 16), Bloque.AsSpan(0, 16), PaddingMode.None);

@@ -144,15 +144,15 @@ public partial class AppShell : Shell
 
     public void Enviar(byte[] Trama, int Len, bool Encryptar)
     {
-        int Pos, Trama_Enc_Len,Pos_In,Pos_Out,x,y_;
+        int Pos, Trama_Enc_Len,Pos_In,Pos_Out,x;
         byte[] Trama_Enc;
-        byte[] Mensaje_180 = new byte[16];
+        byte[] Bloque = new byte[16];
 
         Trama_Enc_Len = Len;
         Reinicio_IP_Com = 0;
         if (Encryptar == true)
         {
-            double y = Trama_Enc_Len % 15;
+            int y = Trama_Enc_Len % 15;
             Trama_Enc_Len /= 15;
             if (y != 0)
             {
@@ -178,17 +178,16 @@ public partial class AppShell : Shell
                 {
                     if ((x + Pos_In) < Len)
                     {
-                        Mensaje_180[x] = Trama[x + Pos_In];
+                        Bloque[x] = Trama[x + Pos_In];
                     }
                 }
-                y_ = rnd.Next(256);
-                Mensaje_180[15] = (byte)y_;
-                AES_Enc.AES_Enctypt(Mensaje_180);
+                Bloque[15] = (byte)rnd.Next(256);
+                AES_Enc.AES_Encrypt(Bloque);
                 for (x = 0; x < 16; x++)
                 {
                     if ((x + 3 + Pos_Out) < Trama_Enc_Len)
                     {
-                        Trama_Enc[x + 3 + Pos_Out] = Mensaje_180[x];
+                        Trama_Enc[x + 3 + Pos_Out] = Bloque[x];
                     }
                 }
                 Pos_In += 15;
@@ -689,7 +688,7 @@ public partial class AppShell : Shell
                 while(Pos < Len_In-2)
                 {
                     Array.Copy(Mensaje, Pos, Trama_Tmp, 0, 16);
-                    AES_Enc.AES_UnEnctypt(Trama_Tmp);
+                    AES_Enc.AES_Decrypt(Trama_Tmp);
                     Array.Copy(Trama_Tmp, 0,Sec_Encryptada, Pos_Out,15);
                     Pos += 16;
                     Pos_Out += 15;

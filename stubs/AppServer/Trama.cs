@@ -72,7 +72,7 @@ static class Trama
                 byte[] bloque = new byte[16];
                 Array.Copy(payload, i * 15, bloque, 0, Math.Min(15, payload.Length - i * 15));
                 bloque[15] = (byte)Random.Shared.Next(256);
-                aes.AES_Enctypt(bloque);
+                aes.AES_Encrypt(bloque);
                 Array.Copy(bloque, 0, cuerpo, i * 16, 16);
             }
         }
@@ -108,7 +108,7 @@ static class Trama
             for (int p = 3; p + 16 <= len - 2; p += 16)
             {
                 byte[] bloque = t[p..(p + 16)];
-                aes.AES_UnEnctypt(bloque);
+                aes.AES_Decrypt(bloque);
                 payload.AddRange(bloque.Take(15));
             }
             salida.Add((payload.ToArray(), true));
