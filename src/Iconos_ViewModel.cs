@@ -21,7 +21,7 @@ namespace SelfServiceApp.ViewModel_Iconos
                 Texto_Mensajes = "Novas Mensagens";
                 Icono_Mensajes = "mensagens_nova.png";
             };
-            WeakReferenceMessenger.Default.Register<Notificaciones.NotificationRecievedMessage>(this, (r, m) =>
+            WeakReferenceMessenger.Default.Register<Notificaciones.NotificationReceivedMessage>(this, (r, m) =>
             {
                 Globales.Nuevos_Mensajes = false;
                 Texto_Mensajes = m.Value;

@@ -21,7 +21,7 @@ namespace SelfServiceApp
     }
     static class PC
     {
-        public const int MENSAJE__LEER = 4;
+        public const int MENSAJE_LEER = 4;
     }
     static class Fn_Numero
     {

@@ -5,9 +5,9 @@ namespace SelfServiceApp;
 
 public partial class Notificaciones : ContentPage
 {
-	public class NotificationRecievedMessage : ValueChangedMessage<string>
+	public class NotificationReceivedMessage : ValueChangedMessage<string>
 	{
-		public NotificationRecievedMessage(string message) : base(message)
+		public NotificationReceivedMessage(string message) : base(message)
 		{
 		}
 	}
@@ -28,11 +28,11 @@ public partial class Notificaciones : ContentPage
         }
 
 
-        if ((Globales.Nuevos_Mensajes == true))
+        if (Globales.Nuevos_Mensajes == true)
         {
             Genera_Content_Str();
         }
-        WeakReferenceMessenger.Default.Send(new NotificationRecievedMessage("Mensagens"));
+        WeakReferenceMessenger.Default.Send(new NotificationReceivedMessage("Mensagens"));
         // Binding and the first load happen only on the first appearance. Later appearances reload
         // only when Globales.Nuevos_Mensajes is set.
         if (Pase == true) { return; }
@@ -88,7 +88,7 @@ public partial class Notificaciones : ContentPage
         Trama_Len = 0;
 
         Trama[Trama_Len++] = (byte)BK.SERVIDOR;
-        Trama[Trama_Len++] = (byte)PC.MENSAJE__LEER;
+        Trama[Trama_Len++] = (byte)PC.MENSAJE_LEER;
         Trama[Trama_Len++] = 0;
         // The request is passed through Globales. Fn_Enviar is set last, after the frame, expected
         // function and encryption flag are all in place.
@@ -139,7 +139,7 @@ public partial class Notificaciones : ContentPage
     {
         Genera_Content_Str();
         Mi_RefreshView.IsRefreshing = false;
-        WeakReferenceMessenger.Default.Send(new NotificationRecievedMessage("Mensagens"));
+        WeakReferenceMessenger.Default.Send(new NotificationReceivedMessage("Mensagens"));
     }
     void On_Evento_Tapped(object? sender, TappedEventArgs args)
     {
@@ -162,7 +162,6 @@ public partial class Notificaciones : ContentPage
     void Visto_Fn(object sender, EventArgs e)
     {
         var mi = ((SwipeItem)sender);
-        int xInt;
 
         Globales.Mensaje_NO_ES_MAS_NUEVO(Int32.Parse(mi.CommandParameter!.ToString()!));
         Mi_Notificaciones_CLS.Lista_Leer = 0;
@@ -183,7 +182,6 @@ public partial class Notificaciones : ContentPage
         Globales.Boton_ESPERAR = true;
 
      
-         _ = new ContentPage();
         Navigation.PushModalAsync(new Fotos());
         
 
@@ -197,7 +195,6 @@ public partial class Notificaciones : ContentPage
         Globales.Boton_ESPERAR = true;
 
 
-        _ = new ContentPage();
         Navigation.PushModalAsync(new Comentarios());
 
 
