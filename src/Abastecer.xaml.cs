@@ -157,12 +157,12 @@ public partial class Abastecer : ContentPage
         int ret;
         int lenStr;
         ret = -1;
-        lenStr = (int)Trama[Trama_Pos++];
+        lenStr = Trama[Trama_Pos++];
         if(Trama_Pos >= Max_Trama)
         {
             return -1;
         }
-        if ((size_of < lenStr)) lenStr = size_of;
+        if (size_of < lenStr) lenStr = size_of;
 
         for (i = 0; i < lenStr; i++)
         {
@@ -204,12 +204,12 @@ public partial class Abastecer : ContentPage
 		{
 			return -1;
 		}
-		N1 = (int)Trama[Trama_Pos++];
-		N2 = (int)Trama[Trama_Pos++];
+		N1 = Trama[Trama_Pos++];
+		N2 = Trama[Trama_Pos++];
 		N2 <<= 8;
-		N3 = (int)Trama[Trama_Pos++];
+		N3 = Trama[Trama_Pos++];
 		N3 <<= 16;
-		N4 = (int)Trama[Trama_Pos++];
+		N4 = Trama[Trama_Pos++];
 		N4 <<= 24;
 		}
 		catch (Exception)
@@ -233,7 +233,7 @@ public partial class Abastecer : ContentPage
 
 		B = Mensaje[offset];
 
-		Res = (int)Mensaje[offset + 1];
+		Res = Mensaje[offset + 1];
 		Res <<= 8;
 
 		Res |= B;
@@ -263,7 +263,7 @@ public partial class Abastecer : ContentPage
 	/// </summary>
 	private int Cargar_Str_Int(byte[] Trama, ref int Trama_Pos, int Max_Trama)
 	{
-		int Esp;
+		int N1;
 		int N2;
 		int N3;
 		int N4;
@@ -276,15 +276,15 @@ public partial class Abastecer : ContentPage
 		N2 = 0;
 		N3 = 0;
 		N4 = 0;
-		Esp = (int)Trama[Trama_Pos++];
+		N1 = Trama[Trama_Pos++];
 
-		N2 = (int)Trama[Trama_Pos++];
+		N2 = Trama[Trama_Pos++];
 		N2 <<= 8;
-		N3 = (int)Trama[Trama_Pos++];
+		N3 = Trama[Trama_Pos++];
 		N3 <<= 16;
-		N4 = (int)Trama[Trama_Pos++];
+		N4 = Trama[Trama_Pos++];
 		N4 <<= 24;
-		Din = Esp | N2 | N3 | N4;
+		Din = N1 | N2 | N3 | N4;
 
 		return Din;
 	}
@@ -395,8 +395,8 @@ public partial class Abastecer : ContentPage
 
 		int Pagar_Con_Puntos = 0;
 
-        double Varible_Text_Puntos = 0;
-        double VT_Puntos_Saldo = 0;
+        double Valor_Puntos = 0;
+        double Saldo_Puntos = 0;
 		
 
         // The reply layout is balance (double), price (double), pump, station, address and photo
@@ -444,8 +444,8 @@ public partial class Abastecer : ContentPage
             Busca_Bomba_Str_Busy = false; 
             return; }
 
-        Varible_Text_Puntos = Cargar_Str_Dbl(Inc_Data, ref Trama_Pos, Len);
-        VT_Puntos_Saldo = Cargar_Str_Dbl(Inc_Data, ref Trama_Pos, Len);
+        Valor_Puntos = Cargar_Str_Dbl(Inc_Data, ref Trama_Pos, Len);
+        Saldo_Puntos = Cargar_Str_Dbl(Inc_Data, ref Trama_Pos, Len);
 		
 
 
@@ -479,11 +479,11 @@ public partial class Abastecer : ContentPage
 			Valor_Cap.Text = "Valor do produto R$" + Dobl_2_decimales(Globales.Abastecer_Price);
 			Abastecer_Valor.IsVisible = false;
 			Leyenda.Text = "Confira se e o produto certo e o posto onde quere comprar o produto, confira também o valor unitario do produto, uma vez feita a compra não poderá modificar o pedido. Solicite sua N.F. no caixa.";
-			if (Varible_Text_Puntos > 0)
+			if (Valor_Puntos > 0)
 			{
-				Abastecer_Pontos_Saldo.Text = "Saldo Pontos " + Dobl_2_decimales(VT_Puntos_Saldo);
+				Abastecer_Pontos_Saldo.Text = "Saldo Pontos " + Dobl_2_decimales(Saldo_Puntos);
                 Abastecer_Pontos_Saldo.IsVisible = true;
-				Valor_Pontos_Cap.Text = "Valor em Pontos " + Dobl_2_decimales(Varible_Text_Puntos);
+				Valor_Pontos_Cap.Text = "Valor em Pontos " + Dobl_2_decimales(Valor_Puntos);
 				Valor_Pontos_Cap.IsVisible=true;
 				Enviar_Abastecer_Pontos.IsVisible=true;
 			}
@@ -554,7 +554,7 @@ public partial class Abastecer : ContentPage
         New_Trama[Trama_Pos++] = (byte)'\x5'; // Version
         New_Trama[Trama_Pos++] = (byte)'\x6'; // Abastecer
 
-        New_Trama[Trama_Pos++] = (byte)(PAGA_CON_PONTOS);
+        New_Trama[Trama_Pos++] = PAGA_CON_PONTOS;
 
         New_Trama[Trama_Pos++] = (byte)Mi_Id_QR.Length;
 
