@@ -3,7 +3,7 @@ namespace SelfServiceApp;
 [XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class Add_Pix : ContentPage
 {
-	bool Busca_Bomba_Str_Busy;
+	bool Esperar_Estado_Busy;
     string Mi_Id_QR = "";
     public Add_Pix()
 	{
@@ -247,14 +247,14 @@ public partial class Add_Pix : ContentPage
 
     /// <summary>
     /// Runs on the UI thread and blocks it with Thread.Sleep while polling Globales.Fn_Respondio,
-    /// up to 21 checks of 500 ms, about 10.5 s. Busca_Bomba_Str_Busy drops re-entrant calls, and
+    /// up to 21 checks of 500 ms, about 10.5 s. Esperar_Estado_Busy drops re-entrant calls, and
     /// every exit path must clear it or the page stops answering.
     /// </summary>
     private void Esperar_Estado(byte Fn_Case)
     {
-        if (Busca_Bomba_Str_Busy) return;
+        if (Esperar_Estado_Busy) return;
 
-        Busca_Bomba_Str_Busy = true;
+        Esperar_Estado_Busy = true;
 
 
         int E = 0;
@@ -269,7 +269,7 @@ public partial class Add_Pix : ContentPage
         Trama_Temp[E++] = 5;
         Trama_Temp[E++] = 9;
         Trama_Temp[E++] = Fn_Case;
-        if ((byte)Fn_Case == 1)
+        if (Fn_Case == 1)
         {
             string mStr = Adicionar_Valor.Text;
 
@@ -278,7 +278,7 @@ public partial class Add_Pix : ContentPage
             if (!double.TryParse(mStr, out double mValor) || mValor <= 0)
             {
                 DisplayActionSheet("Deve adicionar um valor minimo de R$1,00", "", "OK");
-                Busca_Bomba_Str_Busy = false;
+                Esperar_Estado_Busy = false;
                 return;
             }
 
@@ -311,7 +311,7 @@ public partial class Add_Pix : ContentPage
             if (timeout > 20)
             {
                 DisplayActionSheet("N o foi posible conectar com o servidor", "", "OK");
-                Busca_Bomba_Str_Busy = false;
+                Esperar_Estado_Busy = false;
                 return;
             }
             System.Threading.Thread.Sleep(500);
@@ -354,7 +354,7 @@ public partial class Add_Pix : ContentPage
        Len = Cargar_Str(Id_QR, Unidad_Trama, ref E, Len_Trama, 255);
         // No code or reply 12 resets the page to the entry state. Otherwise the code is shown and
         // the amount is locked until it is cancelled.
-        if ((Len < 1) || (Respuesta == (byte)12))
+        if ((Len < 1) || (Respuesta == 12))
         {
             Codigo_PIX.Text = "";
             Barcode_txt.Barcode = "";
@@ -391,8 +391,8 @@ public partial class Add_Pix : ContentPage
 
         }
 
-        //D: Puede eliminar PIX
-        if((byte)Pago == 1)
+        //Puede eliminar PIX
+        if(Pago == 1)
         {
             Cancelar_PIX.IsVisible = true;
         }
@@ -401,13 +401,13 @@ public partial class Add_Pix : ContentPage
             Cancelar_PIX.IsVisible = false;
         }
 
-        //F: Mensaje de error
-        if (Respuesta == (byte)11) DisplayActionSheet("PIX fora do ar, intente mais tarde", "", "OK");
-        if (Respuesta == (byte)12) DisplayActionSheet("Valor minimo R$1,00", "", "OK");
-        if (Respuesta == (byte)21) DisplayActionSheet("N o pode eliminar o c digo PIX aguarde m nimo 1 minuto e intente novamente", "", "OK");
+        //Mensaje de error
+        if (Respuesta == 11) DisplayActionSheet("PIX fora do ar, intente mais tarde", "", "OK");
+        if (Respuesta == 12) DisplayActionSheet("Valor minimo R$1,00", "", "OK");
+        if (Respuesta == 21) DisplayActionSheet("N o pode eliminar o c digo PIX aguarde m nimo 1 minuto e intente novamente", "", "OK");
 
 
-        Busca_Bomba_Str_Busy = false;
+        Esperar_Estado_Busy = false;
     }
 
 }
