@@ -19,8 +19,7 @@ public partial class Pontos : ContentPage
 
     protected override async void OnAppearing()
     {
-        double Pantalla_Y_Dem = Microsoft.Maui.Devices.DeviceDisplay.MainDisplayInfo.Height;
-        if(Pantalla_Y_Dem<2000)
+        if(Microsoft.Maui.Devices.DeviceDisplay.MainDisplayInfo.Height<2000)
         {
             Logo_Arriba.IsVisible = false;
         }
@@ -83,14 +82,14 @@ public partial class Pontos : ContentPage
         int Int_val_1 = 0;
         int Int_val_2 = 0;
 
-        intValue1 = (byte)Mensaje[offset + 0];
-        Int_val_1 = (Int32)intValue1;
+        intValue1 = Mensaje[offset + 0];
+        Int_val_1 = intValue1;
 
-        intValue2 = (byte)Mensaje[offset + 1];
-        Int_val_2 = (Int32)intValue2;
+        intValue2 = Mensaje[offset + 1];
+        Int_val_2 = intValue2;
         Int_val_2 = Int_val_2 << 8;
 
-        return (int)(Int_val_1 | Int_val_2);
+        return Int_val_1 | Int_val_2;
     }
 
     void Genera_Content_Str()

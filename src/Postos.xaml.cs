@@ -40,38 +40,38 @@ public partial class Postos : ContentPage
     private Int32 Cargar_Str(Byte[] Texto, Byte[] Trama, ref int Trama_Pos, int Max_Trama, int size_of)
     {
         Int32 Index;
-        Int32 Veces;
-        Int32 Hay_Start;
-        Hay_Start = -1;
-        Veces = Trama[Trama_Pos++];
+        Int32 Str_Len;
+        Int32 Ultimo;
+        Ultimo = -1;
+        Str_Len = Trama[Trama_Pos++];
 
         if (Trama_Pos >= Max_Trama)
         {
-            return (Int32)(-1);
+            return -1;
         }
 
         // Clamps the count to the buffer size, so a count byte of 40 with size_of 32 copies at
         // most 32 bytes.
-        if (size_of < Veces)
+        if (size_of < Str_Len)
         {
-            Veces = size_of;
+            Str_Len = size_of;
         }
-        for (Index = 0; Index < Veces; Index++)
+        for (Index = 0; Index < Str_Len; Index++)
         {
             Texto[Index] = Trama[Trama_Pos++];
             if (Trama_Pos >= Max_Trama)
             {
-                return (Int32)(-1);
+                return -1;
             }
             if (Texto[Index] == 0)
             {
                 break;
             }
 
-            Hay_Start = Index;
+            Ultimo = Index;
         }
 
-        return Hay_Start + 1;
+        return Ultimo + 1;
     }
 
     private void Genera_Content_Str()
@@ -96,7 +96,7 @@ public partial class Postos : ContentPage
         }
         Globales.Fn_Trama_Len = index;
 
-        Globales.Fn_Espero_Fn = 0x33;
+        Globales.Fn_Espero_Fn = 51;
         Globales.Fn_Encryptada = true;
         Globales.Fn_Respuesta = 0;
         Globales.Fn_Respondio = 0;

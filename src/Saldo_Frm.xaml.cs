@@ -115,15 +115,15 @@ public partial class Saldo : ContentPage
         }
         Genera_Content_Str_Busy = true;
         int t;
-        int Peso;
-        byte[] Vaciar = new byte[20];
+        int i;
+        byte[] Trama = new byte[20];
         //++++++++++++
         t = 0;
-        Vaciar[t++] = 5;
-        Vaciar[t++] = 3;
-        for (Peso = 0; Peso < t; Peso++)
+        Trama[t++] = 5;
+        Trama[t++] = 3;
+        for (i = 0; i < t; i++)
         {
-            Globales.Fn_Trama[Peso] = Vaciar[Peso];
+            Globales.Fn_Trama[i] = Trama[i];
         }
         Globales.Fn_Trama_Len = t;
 
