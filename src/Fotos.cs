@@ -90,7 +90,7 @@ namespace SelfServiceApp {
                 if (stream != null)
                 {
                     string Foto_Str;
-                    Foto_Str = Globales.Id_RND.ToString() + "_" + DateTime.Now.ToString();
+                    Foto_Str = Globales.Id_RND + "_" + DateTime.Now.ToString();
                     // DateTime.Now.ToString() follows the current culture and can contain "/",
                     // which a storage path would read as a folder separator. For example,
                     // "12/05/2024 10:00" becomes "12-05-2024 10:00".

@@ -24,7 +24,7 @@ public partial class LogIn : ContentPage
 
 #if ANDROID
         string A = "";
-        A = Plugin.FirebasePushNotification.CrossFirebasePushNotification.Current.Token.ToString();
+        A = Plugin.FirebasePushNotification.CrossFirebasePushNotification.Current.Token;
         if (A.Length == 0)
             A = Preferences.Get("Token", string.Empty);
         if (A.Length > 0)
@@ -73,7 +73,7 @@ public partial class LogIn : ContentPage
         if(Globales.LastVersion > Globales.Mi_LastVersion)
         {
             var answer = await Application.Current.MainPage.DisplayAlert("Atualizar APP", "Tem uma nova versão disponible", "Atualizar", "Não");
-            if (answer.ToString() == "True")
+            if (answer)
             {
                 string Web = "";
                 try
