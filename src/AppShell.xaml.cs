@@ -61,7 +61,7 @@ public partial class AppShell : Shell
         });
         Task.Run(() =>
         {
-            Comunica_Server_Recive();
+            Comunica_Server_Recibe();
         });
 
 
@@ -276,7 +276,7 @@ public partial class AppShell : Shell
             Thread.Sleep(500);
         }
     }
-    void Comunica_Server_Recive()
+    void Comunica_Server_Recibe()
     {
         int IP_Com_Len = 0;
         while (running)
@@ -608,20 +608,20 @@ public partial class AppShell : Shell
 
                     case 0x08: //Todas_Requerir_Abastecer
                              {
-                                int xxTrama_Pos;
-                                xxTrama_Pos = 0;
+                                int Trama_Pos;
+                                Trama_Pos = 0;
 
                                 if (Trama[0] == 0)
                                     Globales.Abastecer_Abasteciendo = false;
                                 else
                                     Globales.Abastecer_Abasteciendo = true;
-                                xxTrama_Pos++;
-                                Globales.Abastecer_Abastecido = Cargar_Str_Dbl(Trama, ref xxTrama_Pos,Len_in);
-                                byte[] xxAbastecer_Info = new byte[50];
-                                int xxAbastecer_Info_Len = Cargar_Str(xxAbastecer_Info, Trama, ref xxTrama_Pos,Len_in,50);
-                                Globales.Abastecer_Info = Encoding.ASCII.GetString(xxAbastecer_Info, 0, xxAbastecer_Info_Len);
+                                Trama_Pos++;
+                                Globales.Abastecer_Abastecido = Cargar_Str_Dbl(Trama, ref Trama_Pos,Len_in);
+                                byte[] Info = new byte[50];
+                                int Info_Len = Cargar_Str(Info, Trama, ref Trama_Pos,Len_in,50);
+                                Globales.Abastecer_Info = Encoding.ASCII.GetString(Info, 0, Info_Len);
 
-                                Globales.Adelante_En_Fila = Cargar_Str_Int(Trama, ref xxTrama_Pos, Len_in);
+                                Globales.Adelante_En_Fila = Cargar_Str_Int(Trama, ref Trama_Pos, Len_in);
                             }
                         break;
 
